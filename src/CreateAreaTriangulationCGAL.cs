@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Rendering.Universal;
 using CGALDotNet;
 using CGALDotNet.Meshing;
 using CGALDotNet.Polygons;
