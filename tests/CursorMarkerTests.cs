@@ -2,8 +2,6 @@ using UnityEngine;
 using VirtualGreenPlanner;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 public class CursorMarkerTests
 {
     [Fact]
