@@ -26,8 +26,8 @@ namespace Host
                 {
                     case "click": Element<Button>(argument).Click(); break;
                     case "set": SetValue(argument); break;
-                    case "hover": Element<VisualElement>(argument).SendEvent(new PointerEnterEvent()); break;
-                    case "leave": Element<VisualElement>(argument).SendEvent(new PointerLeaveEvent()); break;
+                    case "hover": Pointer(argument, () => new PointerEnterEvent()); break;
+                    case "leave": Pointer(argument, () => new PointerLeaveEvent()); break;
                     case "mouse":
                         float[] xy = argument.Split(' ').Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
                         Input.mousePosition = new Vector3(xy[0], xy[1], 0);
@@ -68,6 +68,17 @@ namespace Host
         {
             return Documents().Select(d => d.rootVisualElement.Q<T>(name)).FirstOrDefault(e => e != null)
                 ?? throw new ArgumentException("No element named " + name + " on screen");
+        }
+
+        /// <summary>
+        /// The pointer enters or leaves the element and, with it, the elements around it.
+        /// </summary>
+        private static void Pointer(string name, Func<EventBase> newEvent)
+        {
+            for (VisualElement e = Element<VisualElement>(name); e != null; e = e.parent)
+            {
+                e.SendEvent(newEvent());
+            }
         }
 
         private static void SetValue(string argument)

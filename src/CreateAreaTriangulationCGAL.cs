@@ -318,9 +318,9 @@ namespace VirtualGreenPlanner
                 {
                     if (_selectedArea != null)
                     {
-                        // Trees are found under the parent of the child named Area. This expects
-                        // the mesh that BuildMesh attaches.
-                        Transform[] trees = _selectedArea.transform.Find("Area").parent.FindChildren("Tree");
+                        // Placed objects sit under the child named Area. Trees keep their prefab
+                        // names there, so they are found by their Tree tag.
+                        Transform[] trees = System.Array.FindAll(_selectedArea.transform.Find("Area").GetComponentsInChildren<Transform>(), t => t.CompareTag("Tree"));
                         if (trees.Length != 0)
                         {
                             treesCounterDelegate(-trees.Length);

@@ -18,7 +18,7 @@ namespace UnityEngine.UIElements
         {
             get
             {
-                if (_rootVisualElement == null && enabled && gameObject.activeInHierarchy && visualTreeAsset != null)
+                if (_rootVisualElement == null && isActiveAndEnabled && visualTreeAsset != null)
                 {
                     _rootVisualElement = visualTreeAsset.Instantiate();
                 }
