@@ -1,13 +1,11 @@
 // Stand-in for CGALDotNet, with only the members that src/CreateAreaTriangulationCGAL.cs calls
 // (and the namespace that src/CreateTransportNetwork.cs names), written from those callers. A
-// working replacement: simplicity, orientation and triangulation hand on to NetTopologySuite.
+// working replacement: simplicity, orientation and triangulation hand on to NetTopologySuite
+// (the triangulation through the Triangulation2D stand-in's PolygonTriangulator).
 using System;
-using System.Collections.Generic;
 using CGALDotNetGeometry.Numerics;
 using NetTopologySuite.Algorithm;
 using NetTopologySuite.Geometries;
-using NetTopologySuite.Geometries.Utilities;
-using NetTopologySuite.Triangulate.Polygon;
 using UnityEngine;
 
 namespace CGALDotNetGeometry.Numerics
@@ -65,9 +63,9 @@ namespace CGALDotNet.Polygons
         }
 
         /// <summary>No edges cross; fewer than three points are not simple.</summary>
-        public bool IsSimple => _points.Length > 2 && Ring().IsSimple;
+        public bool IsSimple => _points.Length > 2 && new GeometryFactory().CreateLinearRing(Ring()).IsSimple;
 
-        public bool IsCounterClockWise => _points.Length > 2 && Orientation.IsCCW(Ring().Coordinates);
+        public bool IsCounterClockWise => _points.Length > 2 && Orientation.IsCCW(Ring());
 
         public void Reverse()
         {
@@ -84,42 +82,11 @@ namespace CGALDotNet.Polygons
 
         /// <summary>
         /// A new GameObject at position with a MeshFilter holding the polygon's triangulation at
-        /// (x, y, 0), a self-intersecting outline as the area it encloses, and a MeshRenderer with
-        /// material. The triangles are clockwise in x, y, so they face up once y becomes world z.
+        /// (x, y, 0) (shared with the Triangulation2D stand-in) and a MeshRenderer with material.
         /// </summary>
         public GameObject ToUnityMesh(string name, UnityEngine.Vector3 position, Material material)
         {
-            var vertices = new List<UnityEngine.Vector3>();
-            var triangles = new List<int>();
-            if (_points.Length > 2)
-            {
-                Geometry shape = GeometryFixer.Fix(new GeometryFactory().CreatePolygon(Ring()));
-                Geometry result = shape.IsEmpty ? GeometryCollection.Empty : ConstrainedDelaunayTriangulator.Triangulate(shape);
-                var index = new Dictionary<Coordinate, int>();
-                for (int i = 0; i < result.NumGeometries; i++)
-                {
-                    Coordinate[] corners = result.GetGeometryN(i).Coordinates;
-                    int first = triangles.Count;
-                    for (int j = 0; j < 3; j++)
-                    {
-                        if (!index.TryGetValue(corners[j], out int vertex))
-                        {
-                            vertex = index[corners[j]] = vertices.Count;
-                            vertices.Add(new UnityEngine.Vector3((float)corners[j].X, (float)corners[j].Y, 0f));
-                        }
-                        triangles.Add(vertex);
-                    }
-                    if (Orientation.IsCCW(corners))
-                    {
-                        (triangles[first + 1], triangles[first + 2]) = (triangles[first + 2], triangles[first + 1]);
-                    }
-                }
-            }
-            var mesh = new Mesh();
-            mesh.SetVertices(vertices);
-            mesh.SetTriangles(triangles, 0);
-            mesh.RecalculateNormals();
-            mesh.RecalculateBounds();
+            Mesh mesh = mattatz.Triangulation2DSystem.PolygonTriangulator.Triangulate(Ring());
             var gameObject = new GameObject(name);
             gameObject.transform.position = position;
             gameObject.AddComponent<MeshFilter>().sharedMesh = mesh;
@@ -127,7 +94,7 @@ namespace CGALDotNet.Polygons
             return gameObject;
         }
 
-        private LinearRing Ring()
+        private Coordinate[] Ring()
         {
             var ring = new Coordinate[_points.Length + 1];
             for (int i = 0; i < _points.Length; i++)
@@ -135,7 +102,7 @@ namespace CGALDotNet.Polygons
                 ring[i] = new Coordinate(_points[i].x, _points[i].y);
             }
             ring[_points.Length] = ring[0];
-            return new GeometryFactory().CreateLinearRing(ring);
+            return ring;
         }
     }
 }

@@ -52,59 +52,75 @@ namespace mattatz.Triangulation2DSystem
 
     public class Triangulation2D
     {
-        private readonly List<Vector3> _vertices = new List<Vector3>();
-        private readonly List<int> _triangles = new List<int>();
+        private readonly Mesh _mesh;
 
         public Triangle2D[] Triangles { get; private set; }
 
-        /// <summary>
-        /// Triangulates the polygon, a self-intersecting outline as the area it encloses. The
-        /// triangles are clockwise in x, y, so they face up once y becomes world z.
-        /// </summary>
         public Triangulation2D(Polygon2D polygon, float angle, float threshold)
         {
             Vector2[] points = polygon.Vertices;
-            var triangles = new List<Triangle2D>();
-            if (points.Length > 2)
+            var ring = new Coordinate[points.Length + 1];
+            for (int i = 0; i < points.Length; i++)
             {
-                var ring = new Coordinate[points.Length + 1];
-                for (int i = 0; i < points.Length; i++)
-                {
-                    ring[i] = new Coordinate(points[i].x, points[i].y);
-                }
-                ring[points.Length] = ring[0];
+                ring[i] = new Coordinate(points[i].x, points[i].y);
+            }
+            ring[points.Length] = ring[0];
+            _mesh = PolygonTriangulator.Triangulate(ring);
+            Triangles = new Triangle2D[_mesh.triangles.Length / 3];
+            for (int i = 0; i < Triangles.Length; i++)
+            {
+                Triangles[i] = new Triangle2D();
+            }
+        }
+
+        /// <summary>The mesh of the triangles, its vertices at (x, y, 0).</summary>
+        public Mesh Build()
+        {
+            return _mesh;
+        }
+    }
+
+    /// <summary>
+    /// The triangulation that this stand-in and the CGALDotNet one share.
+    /// </summary>
+    internal static class PolygonTriangulator
+    {
+        /// <summary>
+        /// A mesh of the closed ring's triangles at (x, y, 0), a self-intersecting outline as the
+        /// area it encloses; empty below three corners. The triangles are clockwise in x, y, so
+        /// they face up once y becomes world z.
+        /// </summary>
+        internal static Mesh Triangulate(Coordinate[] ring)
+        {
+            var vertices = new List<Vector3>();
+            var triangles = new List<int>();
+            if (ring.Length > 3)
+            {
                 Geometry shape = GeometryFixer.Fix(new GeometryFactory().CreatePolygon(ring));
                 Geometry result = shape.IsEmpty ? GeometryCollection.Empty : ConstrainedDelaunayTriangulator.Triangulate(shape);
                 var index = new Dictionary<Coordinate, int>();
                 for (int i = 0; i < result.NumGeometries; i++)
                 {
                     Coordinate[] corners = result.GetGeometryN(i).Coordinates;
-                    int first = _triangles.Count;
+                    int first = triangles.Count;
                     for (int j = 0; j < 3; j++)
                     {
                         if (!index.TryGetValue(corners[j], out int vertex))
                         {
-                            vertex = index[corners[j]] = _vertices.Count;
-                            _vertices.Add(new Vector3((float)corners[j].X, (float)corners[j].Y, 0f));
+                            vertex = index[corners[j]] = vertices.Count;
+                            vertices.Add(new Vector3((float)corners[j].X, (float)corners[j].Y, 0f));
                         }
-                        _triangles.Add(vertex);
+                        triangles.Add(vertex);
                     }
                     if (Orientation.IsCCW(corners))
                     {
-                        (_triangles[first + 1], _triangles[first + 2]) = (_triangles[first + 2], _triangles[first + 1]);
+                        (triangles[first + 1], triangles[first + 2]) = (triangles[first + 2], triangles[first + 1]);
                     }
-                    triangles.Add(new Triangle2D());
                 }
             }
-            Triangles = triangles.ToArray();
-        }
-
-        /// <summary>A new mesh of the triangles, its vertices at (x, y, 0).</summary>
-        public Mesh Build()
-        {
             var mesh = new Mesh();
-            mesh.SetVertices(_vertices);
-            mesh.SetTriangles(_triangles, 0);
+            mesh.SetVertices(vertices);
+            mesh.SetTriangles(triangles, 0);
             mesh.RecalculateNormals();
             mesh.RecalculateBounds();
             return mesh;
