@@ -29,7 +29,6 @@ namespace UnityEngine.Localization.Settings
 
     public class InitializationOperation : YieldInstruction
     {
-        public bool IsDone => true;
     }
 
     public static class LocalizationSettings

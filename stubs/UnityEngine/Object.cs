@@ -94,10 +94,6 @@ namespace UnityEngine
             }
         }
 
-        public static void DestroyImmediate(Object obj)
-        {
-            Engine.DestroyNow(obj);
-        }
     }
 
     public partial class ScriptableObject : Object
@@ -228,11 +224,6 @@ namespace UnityEngine
         public T[] GetComponents<T>()
         {
             return components.Where(c => !c.destroyed && c is T).Cast<T>().ToArray();
-        }
-
-        public T GetComponentInChildren<T>()
-        {
-            return GetComponentsInChildren<T>().FirstOrDefault();
         }
 
         /// <summary>
@@ -366,11 +357,6 @@ namespace UnityEngine
             return gameObject.GetComponents<T>();
         }
 
-        public T GetComponentInChildren<T>()
-        {
-            return gameObject.GetComponentInChildren<T>();
-        }
-
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             return gameObject.GetComponentsInChildren<T>(includeInactive);
@@ -426,21 +412,6 @@ namespace UnityEngine
             Engine.coroutines.Add(coroutine);
             coroutine.Step();
             return coroutine;
-        }
-
-        public void StopCoroutine(Coroutine coroutine)
-        {
-            coroutine.done = true;
-        }
-
-        public void StopAllCoroutines()
-        {
-            Engine.coroutines.Where(c => c.owner == this).ToList().ForEach(c => c.done = true);
-        }
-
-        public static void print(object message)
-        {
-            Debug.Log(message);
         }
     }
 

@@ -40,7 +40,6 @@ namespace UnityEngine
         public static bool GetKey(string name) => held.Contains(ToKeyCode(name));
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
         public static bool GetKeyDown(string name) => down.Contains(ToKeyCode(name));
-        public static bool GetMouseButton(int button) => buttons[button];
         public static bool GetMouseButtonDown(int button) => buttonsDown[button];
         public static bool GetMouseButtonUp(int button) => buttonsUp[button];
 
@@ -104,8 +103,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float time { get; internal set; }
-        public static float deltaTime => Engine.fixedDeltaTime;
-        public static int frameCount => Engine.frameCount;
     }
 
     public static class Debug
@@ -224,15 +221,8 @@ namespace UnityEngine
         public static bool HasKey(string key) => Values.ContainsKey(key);
         public static void SetInt(string key, int value) => Values[key] = value;
         public static void SetFloat(string key, float value) => Values[key] = value;
-        public static void SetString(string key, string value) => Values[key] = value;
         public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out object v) && v is int i ? i : defaultValue;
         public static float GetFloat(string key, float defaultValue = 0) => Values.TryGetValue(key, out object v) && v is float f ? f : defaultValue;
-        public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
-
-        public static void DeleteAll()
-        {
-            Values.Clear();
-        }
 
         public static void Save()
         {
@@ -283,11 +273,6 @@ namespace UnityEngine
         public static int NameToLayer(string layerName)
         {
             return Array.IndexOf(layerNames, layerName);
-        }
-
-        public static string LayerToName(int layer)
-        {
-            return layerNames[layer] ?? "";
         }
 
         public static int GetMask(params string[] layerNames)

@@ -41,7 +41,6 @@ namespace UnityEngine.SceneManagement
 
     public class AsyncOperation : YieldInstruction
     {
-        public bool isDone { get; internal set; }
     }
 
     public static class SceneManager
@@ -151,7 +150,6 @@ namespace UnityEngine.SceneManagement
             {
                 pendingUnloads.Remove(unload);
                 Unload(unload.scene);
-                unload.operation.isDone = true;
             }
         }
 

@@ -81,11 +81,6 @@ namespace UnityEngine
             return pixels[y * width + x];
         }
 
-        public void SetPixel(int x, int y, Color color)
-        {
-            pixels[y * width + x] = color;
-        }
-
         public void SetPixels(Color[] colors)
         {
             Array.Copy(colors, pixels, pixels.Length);

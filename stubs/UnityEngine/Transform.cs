@@ -5,12 +5,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum Space
-    {
-        World,
-        Self,
-    }
-
     public partial class Transform : Component, IEnumerable
     {
         internal Transform parentTransform;
@@ -84,12 +78,6 @@ namespace UnityEngine
             set => rotation = Quaternion.Euler(value);
         }
 
-        public Vector3 localEulerAngles
-        {
-            get => localRotation.eulerAngles;
-            set => localRotation = Quaternion.Euler(value);
-        }
-
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 up => rotation * Vector3.up;
         public Vector3 right => rotation * Vector3.right;
@@ -109,27 +97,17 @@ namespace UnityEngine
             return children.FirstOrDefault(c => c.name == name);
         }
 
-        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
+        /// <summary>
+        /// Turns about the object's own axes.
+        /// </summary>
+        public void Rotate(Vector3 eulers)
         {
-            Quaternion turn = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self)
-            {
-                localRotation = localRotation * turn;
-            }
-            else
-            {
-                rotation = turn * rotation;
-            }
+            localRotation = localRotation * Quaternion.Euler(eulers);
         }
 
         public Vector3 TransformPoint(Vector3 point)
         {
             return localToWorldMatrix.MultiplyPoint3x4(point);
-        }
-
-        public Vector3 InverseTransformPoint(Vector3 point)
-        {
-            return worldToLocalMatrix.MultiplyPoint3x4(point);
         }
 
         public IEnumerator GetEnumerator()
