@@ -142,6 +142,8 @@ public class CityTests : HostTest
             Camera first = Find("Screenshot Camera").GetComponent<Camera>();
             Camera second = UnityEngine.Object.Instantiate(first.gameObject).GetComponent<Camera>();
             second.targetTexture = new RenderTexture(1920, 1080, 24);
+            // With no layer to draw, each image is its camera's background.
+            first.cullingMask = second.cullingMask = 0;
             first.backgroundColor = Color.red;
             second.backgroundColor = Color.blue;
             Scenes.Set(Find("Screenshot").GetComponent<Screenshot>(), "screenshotCameras", new[] { first, second });

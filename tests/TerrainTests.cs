@@ -5,8 +5,8 @@ using Xunit;
 
 public class TerrainTests : HostTest
 {
-    // Heightmap samples [z, x] of the host's terrain (129 samples over 1000 m): a peak of 0.5 at
-    // world (750, 500) and a valley of 0.1 at world (250, 500).
+    // Heightmap samples [z, x] of the host's sloping terrain (129 samples over 1000 m), at world
+    // (750, 500) and (250, 500), where the flatten test puts a peak of 0.5 and a valley of 0.1.
     private const int Row = 64, PeakX = 96, ValleyX = 32;
 
     private static TerrainData Data => Find("Terrain").GetComponent<Terrain>().terrainData;
@@ -71,6 +71,8 @@ public class TerrainTests : HostTest
     public void FlattenMovesTowardsFlattenHeightWithoutPassingItAndSmoothEvensPeakAndValley()
     {
         OpenCity();
+        Data.SetHeights(PeakX, Row, new[,] { { 0.5f } });
+        Data.SetHeights(ValleyX, Row, new[,] { { 0.1f } });
         Run("key p");
         float[,] start = Heights();
 
@@ -168,11 +170,20 @@ public class TerrainTests : HostTest
     {
         OpenCity();
         SetWeight(10, 20, 3);
-        SetWeight(40, 50, 1);
+        SetWeight(100, 20, 1);
 
         DrawZone("ResidentialAreaButton", (300, 300), (500, 300), (500, 500));
+        DrawZone("ServicesAreaButton", (600, 600), (800, 600), (800, 800), (600, 800));
 
-        AssertOnlyLayer(0);
+        // Texel [z, x] under world (x, z).
+        float[,,] a = Alphamaps();
+        float Weight(int x, int z, int layer) => a[z * 128 / 1000, x * 128 / 1000, layer];
+        Assert.Equal(1, Weight(450, 350, 1));
+        Assert.Equal(1, Weight(700, 700, 2));
+        Assert.Equal(1, Weight(350, 450, 0));
+        Assert.Equal(1, a[10, 20, 0]);
+        Assert.Equal(1, a[100, 20, 0]);
+        Assert.Equal(128 * 128, a.Cast<float>().Sum());
         Assert.False(Find("Terrain Camera").GetComponent<Camera>().enabled);
     }
 
