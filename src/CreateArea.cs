@@ -216,7 +216,8 @@ namespace VirtualGreenPlanner
             }
 
             // Enable LineRenderer of current area
-            selectedArea.GetComponent<LineRenderer>().enabled = true;
+            lineRenderer = selectedArea.GetComponent<LineRenderer>();
+            lineRenderer.enabled = true;
             
 
             UpdateLineRenderer();

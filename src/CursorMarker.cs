@@ -41,12 +41,12 @@ namespace VirtualGreenPlanner
 			}
 		}
 
-		/// <summary>
-		/// Clears the shared flag when leaving any collider, whether or not it is tagged Building.
-		/// </summary>
 		void OnTriggerExit(Collider other)
 		{
-			CreateAreaTriangulation.buildingPlacementBlocked = false;
+			if (other.CompareTag("Building"))
+			{
+				CreateAreaTriangulation.buildingPlacementBlocked = false;
+			}
 		}
 	}
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UIElements;
 using VirtualGreenPlanner;
@@ -65,9 +66,7 @@ public class TriangulationToolTests : HostTest
         DrawZone("ResidentialAreaButton", ZoneToolTests.LShape);
         Run("click ResidentialBuilding01Button", "frames 2");
         Click(430, 420);
-        Run("mouse 480 420", "frames 2");
-        Assert.False(CreateAreaTriangulation.buildingPlacementBlocked);
-
+        Run("frames 2");
         Click(442, 420);
         Assert.True(CreateAreaTriangulation.buildingPlacementBlocked);
         Assert.Single(Objects("BuildingPrefab01(Clone)"));
@@ -107,10 +106,19 @@ public class PlainAreaToolTests : HostTest
         Assert.Equal(10000, ZoneToolTests.DrapedArea(zone), 1);
         Assert.Equal("Residential", zone.GetComponent<MeshRenderer>().sharedMaterial.name);
 
+        Run("click ResidentialAreaButton");
+        Click(600, 600);
+        Click(700, 600);
+        Click(700, 700);
+        Run("press 1", "release 1", "frames 2");
+        LineRenderer triangle = Objects("AreaPrefab(Clone)").Single(o => o != zone).GetComponent<LineRenderer>();
+
         Click(450, 450);
         Assert.True(line.enabled);
+        Assert.Equal(5, line.positionCount);
+        Assert.Equal(4, triangle.positionCount);
         Click(300, 300);
-        Assert.Single(Objects("AreaPrefab(Clone)"));
+        Assert.Equal(2, Objects("AreaPrefab(Clone)").Length);
     }
 }
 

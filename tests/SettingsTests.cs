@@ -81,6 +81,8 @@ public class SettingsTests : HostTest
         Run("click SettingsButton");
 
         Assert.Equal(Values, ControlValues());
+        Assert.Equal("Low", Element<DropdownField>("VisualQualityDropdown").value);
+        Assert.Equal(0, QualitySettings.GetQualityLevel());
     }
 
     [Fact]

@@ -201,7 +201,7 @@ namespace VirtualGreenPlanner.UI
             _keyboardRotateSpeedSlider.value = PlayerPrefs.GetFloat("KeyboardRotateSpeed");
             _mouseZoomSpeedSlider.value = PlayerPrefs.GetFloat("MouseZoomSpeed");
             _keyboardZoomSpeedSlider.value = PlayerPrefs.GetFloat("KeyboardZoomSpeed");
-            PlayerPrefs.GetInt("VisualQuality", _visualQualityDropdown.index);
+            _visualQualityDropdown.index = PlayerPrefs.GetInt("VisualQuality", _visualQualityDropdown.index);
             _soundVolumeSlider.value = PlayerPrefs.GetFloat("SoundVolume");
         }
 
