@@ -34,6 +34,7 @@ namespace Host
                         break;
                     case "press": Input.SetMouseButton(int.Parse(argument), true); break;
                     case "release": Input.SetMouseButton(int.Parse(argument), false); break;
+                    case "scroll": Input.mouseScrollDelta = new Vector2(0, float.Parse(argument, CultureInfo.InvariantCulture)); break;
                     case "key":
                         Input.SetKey(Input.ToKeyCode(argument), true);
                         Engine.Frame();

@@ -166,6 +166,27 @@ public class CityTests : HostTest
     }
 
     [Fact]
+    public void ALeftDragPansTheCameraAtTheSpeedSetByOkButNotWhileTheSettingsMenuIsOpen()
+    {
+        OpenCity();
+        Transform camera = Find("Main Camera").transform;
+        string[] drag = { "mouse 500 500", "press 0", "mouse 400 500", "release 0" };
+
+        Run("click SettingsButton", "set MousePanSpeedSlider 3");
+        Run(drag);
+        Assert.Equal(new Vector3(500, 300, 500), camera.position);
+
+        Run("click SettingsOkButton");
+        Run(drag);
+        Assert.Equal(new Vector3(800, 300, 500), camera.position);
+
+        Run("click ResidentialAreaButton");
+        Click(300, 300);
+        Vector3 point = Find("PointPrefab(Clone)").transform.position;
+        Assert.Equal((600, 300), (Mathf.RoundToInt(point.x), Mathf.RoundToInt(point.z)));
+    }
+
+    [Fact]
     public void TheSignFacesAlongTheViewFromTheCameraAndFollowsWhenMoved()
     {
         OpenCity();

@@ -35,6 +35,11 @@ namespace UnityEngine
             return Clamp(value, 0, 1);
         }
 
+        public static float Tan(float f)
+        {
+            return (float)Math.Tan(f);
+        }
+
         public static float Repeat(float t, float length)
         {
             return Clamp(t - (float)Math.Floor(t / length) * length, 0, length);

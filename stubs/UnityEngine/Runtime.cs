@@ -36,10 +36,16 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get; set; }
 
+        /// <summary>
+        /// The wheel's steps in this frame, positive away from the user.
+        /// </summary>
+        public static Vector2 mouseScrollDelta { get; set; }
+
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKey(string name) => held.Contains(ToKeyCode(name));
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
         public static bool GetKeyDown(string name) => down.Contains(ToKeyCode(name));
+        public static bool GetMouseButton(int button) => buttons[button];
         public static bool GetMouseButtonDown(int button) => buttonsDown[button];
         public static bool GetMouseButtonUp(int button) => buttonsUp[button];
 
@@ -89,6 +95,7 @@ namespace UnityEngine
             down.Clear();
             Array.Clear(buttonsDown, 0, 3);
             Array.Clear(buttonsUp, 0, 3);
+            mouseScrollDelta = default;
         }
 
         internal static void Reset()
@@ -103,6 +110,7 @@ namespace UnityEngine
     public static class Time
     {
         public static float time { get; internal set; }
+        public static float deltaTime => Engine.fixedDeltaTime;
     }
 
     public static class Debug
