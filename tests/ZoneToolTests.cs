@@ -166,7 +166,7 @@ public class ZoneToolTests : HostTest
     {
         OpenCity();
         DrawZone("ResidentialAreaButton", LShape);
-        DrawZone("ServicesAreaButton", (600, 600), (700, 600), (700, 700), (600, 700));
+        DrawZone("ServicesAreaButton", (500, 500), (700, 500), (700, 700), (500, 700));
         DrawZone("GreenAreaButton", (200, 600), (300, 600), (250, 700));
 
         Run("click ResidentialBuilding01Button", "frames 2");
@@ -181,7 +181,7 @@ public class ZoneToolTests : HostTest
         Click(300, 300);
         Run("click Tree01Button", "frames 2");
         Click(480, 430);
-        Click(620, 680);
+        Click(600, 600); // the square's centre, on the edge that its two triangles share
         Click(250, 630);
         Click(300, 300);
         Run("frames 2");

@@ -80,7 +80,8 @@ namespace UnityEngine
         public override Bounds bounds => sharedMesh == null || sharedMesh.vertexCount == 0 ? default : WorldBounds(sharedMesh.vertices);
 
         /// <summary>
-        /// Tests every triangle, from either side.
+        /// Tests every triangle, from either side. A ray on an edge or vertex that triangles share
+        /// hits within a small tolerance, so rounding can't let it fall between them.
         /// </summary>
         internal override bool Cast(Ray ray, out RaycastHit hit)
         {
@@ -108,7 +109,7 @@ namespace UnityEngine
                 Vector3 q = Vector3.Cross(s, e1);
                 float w = Vector3.Dot(ray.direction, q) / det;
                 float t = Vector3.Dot(e2, q) / det;
-                if (u >= 0 && w >= 0 && u + w <= 1 && t >= 0 && t < best)
+                if (u >= -1e-5f && w >= -1e-5f && u + w <= 1 + 1e-5f && t >= 0 && t < best)
                 {
                     best = t;
                     Vector3 n = Vector3.Cross(e1, e2);
