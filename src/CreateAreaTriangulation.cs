@@ -143,6 +143,16 @@ namespace VirtualGreenPlanner
             UIControllerUI.createTreeDelegate += StartCreateTree;
         }
 
+        private void OnDestroy()
+        {
+            UIControllerUI.createAreaDelegate -= StartCreateArea;
+            UIControllerUI.createTransportNetworkDelegate -= StartCreateTransportNetwork;
+
+            UIControllerUI.createResidentialBuildingDelegate -= StartCreateResidentialBuilding;
+            UIControllerUI.createServiceBuildingDelegate -= StartCreateServiceBuilding;
+            UIControllerUI.createTreeDelegate -= StartCreateTree;
+        }
+
         // Update is called once per frame
         private void Update()
         {
@@ -183,6 +193,12 @@ namespace VirtualGreenPlanner
                     sqmCounterDelegate(-buildingsM.Length * 2880);
                     Transform[] buildingsL = _selectedArea.transform.FindChildren("BuildingPrefab03(Clone)");
                     sqmCounterDelegate(-buildingsL.Length * 5200);
+
+                    // Deleting the outline being drawn also ends drawing it.
+                    if (_areaInitialized && _selectedArea == _area)
+                    {
+                        CancelCreateArea();
+                    }
 
                     // Placed objects are parented to their area in FinalizeBuilding, so destroying
                     // the area also destroys its buildings and trees.
@@ -248,23 +264,24 @@ namespace VirtualGreenPlanner
                     if (Input.GetKeyDown(KeyCode.Backspace))
                     {
                         // With more than one point, only the last point, line vertex and marker
-                        // are removed. With one point or none, the whole area object is destroyed
-                        // and drawing mode ends.
-                        if(_polygonPoints.Count > 1)
+                        // are removed. With one point or none, the area or path being drawn is
+                        // destroyed and drawing mode ends.
+                        if(_lineRendererPoints.Count > 1)
                         {
-                            _polygonPoints.Remove(_polygonPoints[_polygonPoints.Count - 1]);
+                            if (_createType == 0)
+                            {
+                                _polygonPoints.RemoveAt(_polygonPoints.Count - 1);
+                            }
 
-                            _lineRendererPoints.Remove(_lineRendererPoints[_lineRendererPoints.Count - 1]);
+                            _lineRendererPoints.RemoveAt(_lineRendererPoints.Count - 1);
                             UpdateLineRenderer();
 
                             Destroy(_pointMarkers[_pointMarkers.Count - 1]);
-                            _pointMarkers.Remove(_pointMarkers[_pointMarkers.Count - 1]);
+                            _pointMarkers.RemoveAt(_pointMarkers.Count - 1);
                         }
                         else
                         {
-                            Destroy(_area);
-
-                            _areaInitialized = false;
+                            DestroyDraft();
 
                             _polygonPoints.Clear();
                             _lineRendererPoints.Clear();
@@ -289,8 +306,9 @@ namespace VirtualGreenPlanner
                         _lineRendererPoints.Clear();
 
                         _createArea = false;
-                        // Clearing this makes the next path start in a new path object rather than
-                        // extend the current one.
+                        // Clearing these makes the next area or path start in a new object rather
+                        // than extend the current one.
+                        _areaInitialized = false;
                         _pathInitialized = false;
 
                         _cursorMarker.gameObject.SetActive(false);
@@ -325,7 +343,7 @@ namespace VirtualGreenPlanner
                             // Clicking the first point marker closes the polygon. Paths
                             // (_createType 1) never build a mesh and are finished with Enter
                             // instead.
-                            if (Input.GetMouseButtonUp(0) && Input.mousePosition == _mousePosition && hit.collider.gameObject == _pointMarkers[0])
+                            if (Input.GetMouseButtonUp(0) && Input.mousePosition == _mousePosition && _pointMarkers.Count > 0 && hit.collider.gameObject == _pointMarkers[0])
                             {
                                 if(_createType != 1)
                                 {
@@ -596,24 +614,46 @@ namespace VirtualGreenPlanner
         {
             _polygonPoints.Clear();
             _lineRendererPoints.Clear();
-            UpdateLineRenderer();
+            if (_areaInitialized || _pathInitialized)
+            {
+                UpdateLineRenderer();
+            }
             _pointMarkers.Clear();
 
-            Destroy(_area);
+            DestroyDraft();
 
             _createArea = false;
 
             // This flag stops the raycast branch in Update from handling further clicks until
-            // StartCreateArea consumes it.
+            // the next StartCreateArea or StartCreateTransportNetwork clears it.
             _areaCreationCancelled = true;
+        }
+
+        /// <summary>
+        /// Destroys the area or path being drawn, once its first point is set. A finished area or
+        /// path is left alone.
+        /// </summary>
+        private void DestroyDraft()
+        {
+            if (_createType == 0 && _areaInitialized)
+            {
+                Destroy(_area);
+            }
+            else if (_createType == 1 && _pathInitialized)
+            {
+                Destroy(_path);
+            }
+
+            _areaInitialized = false;
+            _pathInitialized = false;
         }
 
         private void StartCreateArea(int areaType)
         {
             ResetCursor();
 
-            // After an Escape cancel, the next start request only clears the cancel flag and the
-            // area state. Drawing begins on the request after that.
+            // After an Escape cancel, the start request first clears the cancel flag and the area
+            // state, then starts drawing.
             if (!_areaCreationCancelled)
             {
                 _createArea = true;
@@ -639,6 +679,7 @@ namespace VirtualGreenPlanner
                 _createArea = false;
                 _areaCreationCancelled = false;
                 _areaInitialized = false;
+                StartCreateArea(areaType);
             }
         }
 
@@ -827,6 +868,8 @@ namespace VirtualGreenPlanner
 
         private void StartCreateTransportNetwork(int transportNetworkType)
         {
+            ResetCursor();
+            _areaCreationCancelled = false;
             _createArea = true;
             _createType = 1;
 

@@ -216,6 +216,16 @@ namespace VirtualGreenPlanner
             StartCoroutine(TerrainTextureProjection());
         }
 
+        private void OnDestroy()
+        {
+            UIControllerUI.createAreaDelegate -= StartCreateArea;
+            UIControllerUI.createTransportNetworkDelegate -= StartCreateTransportNetwork;
+            UIControllerUI.createResidentialBuildingDelegate -= StartCreateResidentialBuilding;
+            UIControllerUI.createServiceBuildingDelegate -= StartCreateServiceBuilding;
+            UIControllerUI.createTreeDelegate -= StartCreateTree;
+            UIControllerUI.toggleFirstPerson -= ToggleFirstPersonMode;
+        }
+
         private void Update()
         {
             /// First Person Mode
@@ -318,9 +328,10 @@ namespace VirtualGreenPlanner
                 {
                     if (_selectedArea != null)
                     {
-                        // Placed objects sit under the child named Area. Trees keep their prefab
-                        // names there, so they are found by their Tree tag.
-                        Transform[] trees = System.Array.FindAll(_selectedArea.transform.Find("Area").GetComponentsInChildren<Transform>(), t => t.CompareTag("Tree"));
+                        // Placed objects sit under the child named Area, which an area being drawn
+                        // does not have yet. Trees keep their prefab names there, so they are found
+                        // by their Tree tag.
+                        Transform[] trees = System.Array.FindAll(_selectedArea.GetComponentsInChildren<Transform>(), t => t.CompareTag("Tree"));
                         if (trees.Length != 0)
                         {
                             treesCounterDelegate(-trees.Length);
@@ -337,6 +348,12 @@ namespace VirtualGreenPlanner
                         sqmCounterDelegate(-residentialBuildings02.Length * _residentialBuilding02Sqm);
                         Transform[] residentialBuildings03 = _selectedArea.transform.FindChildren("BuildingPrefab03(Clone)");
                         sqmCounterDelegate(-residentialBuildings03.Length * _residentialBuilding03Sqm);
+
+                        // Deleting the outline being drawn also ends drawing it.
+                        if (_areaInitialized && _selectedArea == _area)
+                        {
+                            CancelCreateArea();
+                        }
 
                         // Removing the area from the list keeps it out of the repaint that
                         // follows.
@@ -445,19 +462,22 @@ namespace VirtualGreenPlanner
                     if (Input.GetKeyDown(KeyCode.Backspace))
                     {
                         // Backspace removes the last point, its line vertex and its marker. With
-                        // one point or none left, it drops the whole area and leaves area mode.
-                        if (_polygonPoints.Count > 1)
+                        // one point or none left, it drops the area or path being drawn and leaves
+                        // drawing mode.
+                        if (_lineRendererPoints.Count > 1)
                         {
-                            _polygonPoints.Remove(_polygonPoints[_polygonPoints.Count - 1]);
-                            _lineRendererPoints.Remove(_lineRendererPoints[_lineRendererPoints.Count - 1]);
+                            if (_createType == 0)
+                            {
+                                _polygonPoints.RemoveAt(_polygonPoints.Count - 1);
+                            }
+                            _lineRendererPoints.RemoveAt(_lineRendererPoints.Count - 1);
                             UpdateLineRenderer();
                             Destroy(_pointMarkers[_pointMarkers.Count - 1]);
-                            _pointMarkers.Remove(_pointMarkers[_pointMarkers.Count - 1]);
+                            _pointMarkers.RemoveAt(_pointMarkers.Count - 1);
                         }
                         else
                         {
-                            Destroy(_area);
-                            _areaInitialized = false;
+                            DestroyDraft();
                             _polygonPoints.Clear();
                             _lineRendererPoints.Clear();
                             _pointMarkers.Clear();
@@ -494,12 +514,16 @@ namespace VirtualGreenPlanner
                             if (Input.GetMouseButtonUp(0) && Input.mousePosition == _mousePosition)
                             {
                                 // Clicking the first marker closes the outline. Paths never build
-                                // a mesh.
+                                // a mesh: the path ends once the click below adds this point.
                                 if (_pointMarkers.Count > 0 && hitArea.collider.gameObject == _pointMarkers[0])
                                 {
                                     if (_createType != 1) // If not pedestrian path
                                     {
                                         StartCoroutine(BuildMesh());
+                                    }
+                                    else
+                                    {
+                                        _createArea = false;
                                     }
                                     _cursorMarker.gameObject.SetActive(false);
                                 }
@@ -557,6 +581,14 @@ namespace VirtualGreenPlanner
                                 }
                                 _snapping = false;
                             }
+                        }
+
+                        // A closed path is done: the next path starts a new object.
+                        if (!_createArea)
+                        {
+                            _lineRendererPoints.Clear();
+                            _pointMarkers.Clear();
+                            _pathInitialized = false;
                         }
                     }
                     else if (!zoomCloserPopupEnabled)
@@ -757,11 +789,32 @@ namespace VirtualGreenPlanner
         {
             _polygonPoints.Clear();
             _lineRendererPoints.Clear();
-            UpdateLineRenderer();
+            if (_areaInitialized || _pathInitialized)
+            {
+                UpdateLineRenderer();
+            }
             _pointMarkers.Clear();
-            Destroy(_area);
+            DestroyDraft();
             _createArea = false;
             _areaCreationCancelled = true;
+        }
+
+        /// <summary>
+        /// Destroys the area or path being drawn, once its first point is set. A finished area or
+        /// path is left alone.
+        /// </summary>
+        private void DestroyDraft()
+        {
+            if (_createType == 0 && _areaInitialized)
+            {
+                Destroy(_area);
+            }
+            else if (_createType == 1 && _pathInitialized)
+            {
+                Destroy(_path);
+            }
+            _areaInitialized = false;
+            _pathInitialized = false;
         }
 
         private void StartCreateArea(int areaType)
@@ -792,9 +845,11 @@ namespace VirtualGreenPlanner
             }
             else
             {
+                // After an Escape cancel, the flags are cleared first, then drawing starts.
                 _createArea = false;
                 _areaCreationCancelled = false;
                 _areaInitialized = false;
+                StartCreateArea(areaType);
             }
 
         }
@@ -1092,6 +1147,8 @@ namespace VirtualGreenPlanner
 
         private void StartCreateTransportNetwork(int transportNetworkType)
         {
+            ResetCursor();
+            _areaCreationCancelled = false;
             _createArea = true;
             _createType = 1;
 

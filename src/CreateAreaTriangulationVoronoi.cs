@@ -130,6 +130,15 @@ namespace VirtualGreenPlanner
             UIControllerUI.createTreeDelegate += StartCreateTree;
         }
 
+        private void OnDestroy()
+        {
+            UIControllerUI.createAreaDelegate -= StartCreateArea;
+            UIControllerUI.createTransportNetworkDelegate -= StartCreateTransportNetwork;
+            UIControllerUI.createResidentialBuildingDelegate -= StartCreateResidentialBuilding;
+            UIControllerUI.createServiceBuildingDelegate -= StartCreateServiceBuilding;
+            UIControllerUI.createTreeDelegate -= StartCreateTree;
+        }
+
         #endregion
 
         #region ---=== UPDATE ===---
@@ -179,6 +188,11 @@ namespace VirtualGreenPlanner
                     sqmCounterDelegate(-(buildings2.Length * 2880));
                     var buildings3 = _selectedArea.transform.FindChildren("BuildingPrefab03(Clone)");
                     sqmCounterDelegate(-(buildings3.Length * 5200));
+                    // Deleting the outline being drawn also ends drawing it.
+                    if (_areaInitialized && _selectedArea == _area)
+                    {
+                        CancelCreateArea();
+                    }
                     Destroy(_selectedArea);
                 }
 
@@ -253,20 +267,22 @@ namespace VirtualGreenPlanner
                     if (Input.GetKeyDown(KeyCode.Backspace))
                     {
                         // With two or more points, only the last point, line position and marker
-                        // are removed, which keeps the three lists index-aligned. Otherwise the
-                        // whole area is discarded and area mode ends.
-                        if (_polygonPoints.Count > 1)
+                        // are removed, which keeps the lists index-aligned. Otherwise the area or
+                        // path being drawn is discarded and drawing mode ends.
+                        if (_lineRendererPoints.Count > 1)
                         {
-                            _polygonPoints.Remove(_polygonPoints[_polygonPoints.Count - 1]);
-                            _lineRendererPoints.Remove(_lineRendererPoints[_lineRendererPoints.Count - 1]);
+                            if (_createType == 0)
+                            {
+                                _polygonPoints.RemoveAt(_polygonPoints.Count - 1);
+                            }
+                            _lineRendererPoints.RemoveAt(_lineRendererPoints.Count - 1);
                             UpdateLineRenderer();
                             Destroy(_pointMarkers[_pointMarkers.Count - 1]);
-                            _pointMarkers.Remove(_pointMarkers[_pointMarkers.Count - 1]);
+                            _pointMarkers.RemoveAt(_pointMarkers.Count - 1);
                             return;
                         }
 
-                        Destroy(_area);
-                        _areaInitialized = false;
+                        DestroyDraft();
 
                         _polygonPoints.Clear();
                         _lineRendererPoints.Clear();
@@ -278,20 +294,22 @@ namespace VirtualGreenPlanner
                     }
 
                     // Enter keeps whatever was drawn and resets the lists. Resetting
-                    // _pathInitialized makes the next path start a new object.
+                    // _areaInitialized and _pathInitialized makes the next area or path start a
+                    // new object.
                     if (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter))
                     {
                         _polygonPoints.Clear();
                         _pointMarkers.Clear();
                         _lineRendererPoints.Clear();
                         _createArea = false;
+                        _areaInitialized = false;
                         _pathInitialized = false;
                         _cursorMarker.gameObject.SetActive(false);
                         return;
                     }
 
-                    // After Escape, this branch is skipped until StartCreateArea is called again.
-                    // That call only clears the flag and does not start a new outline.
+                    // After Escape, this branch is skipped until StartCreateArea or
+                    // StartCreateTransportNetwork clears the flag and starts a new outline.
                     if (Physics.Raycast(ray, out hit, 1000f) && !_areaCreationCancelled)
                     {
                         _cursorMarker.position = hit.point;
@@ -319,7 +337,7 @@ namespace VirtualGreenPlanner
                             {
                                 // Clicking the first marker closes the outline. Paths (type 1) get
                                 // no mesh.
-                                if (hit.collider.gameObject == _pointMarkers[0]) // Close the outline when the first marker is clicked
+                                if (_pointMarkers.Count > 0 && hit.collider.gameObject == _pointMarkers[0]) // Close the outline when the first marker is clicked
                                 {
                                     // Create area if type is area
                                     if (_createType != 1)
@@ -589,12 +607,34 @@ namespace VirtualGreenPlanner
         {
             _polygonPoints.Clear();
             _lineRendererPoints.Clear();
-            // This runs before Destroy because _lineRenderer belongs to the area being removed.
-            UpdateLineRenderer();
+            // This runs before Destroy because _lineRenderer belongs to the area or path being
+            // removed. With no point set yet, it belongs to a finished one and is left alone.
+            if (_areaInitialized || _pathInitialized)
+            {
+                UpdateLineRenderer();
+            }
             _pointMarkers.Clear();
-            Destroy(_area);
+            DestroyDraft();
             _createArea = false;
             _areaCreationCancelled = true;
+        }
+
+        /// <summary>
+        /// Destroys the area or path being drawn, once its first point is set. A finished area or
+        /// path is left alone.
+        /// </summary>
+        private void DestroyDraft()
+        {
+            if (_createType == 0 && _areaInitialized)
+            {
+                Destroy(_area);
+            }
+            else if (_createType == 1 && _pathInitialized)
+            {
+                Destroy(_path);
+            }
+            _areaInitialized = false;
+            _pathInitialized = false;
         }
 
         #endregion
@@ -942,7 +982,7 @@ namespace VirtualGreenPlanner
         {
             ResetCursor();
 
-            // A call while a cancel is pending only resets the flags.
+            // A call while a cancel is pending resets the flags first, then starts drawing.
             if (!_areaCreationCancelled)
             {
                 _createArea = true;
@@ -968,11 +1008,14 @@ namespace VirtualGreenPlanner
                 _createArea = false;
                 _areaCreationCancelled = false;
                 _areaInitialized = false;
+                StartCreateArea(areaType);
             }
         }
 
         private void StartCreateTransportNetwork(int transportNetworkType)
         {
+            ResetCursor();
+            _areaCreationCancelled = false;
             _createArea = true;
             _createType = 1;
 

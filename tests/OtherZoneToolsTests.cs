@@ -39,16 +39,40 @@ public class TriangulationToolTests : HostTest
     }
 
     [Fact]
-    public void EnterEndsAPathAndTheNextPathIsANewObject()
+    public void EnterEndsAnAreaOrAPathAndTheNextOneIsANewObject()
+    {
+        EnterEndsAnAreaOrAPath();
+    }
+
+    [Fact]
+    public void EscapeAndBackspaceDropOnlyTheAreaOrPathBeingDrawn()
+    {
+        DropOnlyWhatIsBeingDrawn();
+        Assert.DoesNotContain("Exception", log.ToString());
+    }
+
+    /// <summary>
+    /// Also run with CreateAreaTriangulationVoronoi, whose drawing code is the same.
+    /// </summary>
+    internal static void EnterEndsAnAreaOrAPath()
     {
         OpenCity();
+        Run("click ResidentialAreaButton");
+        Click(600, 600);
+        Click(700, 600);
+        Run("key return", "click GreenAreaButton");
+        Click(200, 200);
+        Run("key return");
+        Assert.Single(Objects("ResidentialArea"));
+        Assert.Single(Objects("GreenArea"));
+
         Run("click PedestrianPathButton");
         Click(300, 300);
         Click(350, 300);
         Run("key return");
         Assert.False(Find("CursorMarker").activeSelf);
 
-        Run("click PedestrianPathButton");
+        Run("click Tree01Button", "frames 2", "click PedestrianPathButton");
         Click(300, 400);
         Click(350, 400);
         Click(400, 400);
@@ -57,6 +81,28 @@ public class TriangulationToolTests : HostTest
         Assert.Equal(2, paths.Length);
         Assert.Equal(new[] { 2, 3 }, System.Array.ConvertAll(paths, p => p.GetComponent<LineRenderer>().positionCount));
         Assert.Equal(new[] { 2, 3 }, System.Array.ConvertAll(paths, p => p.transform.childCount));
+    }
+
+    internal static void DropOnlyWhatIsBeingDrawn()
+    {
+        OpenCity();
+        Run("click ResidentialAreaButton", "mouse 700 700", "frames 2", "key escape");
+        DrawZone("GreenAreaButton", (100, 100), (200, 100), (200, 200));
+        Run("click ResidentialAreaButton", "key backspace");
+        Run("click ResidentialAreaButton", "mouse 700 700", "frames 2", "key escape");
+        Run("click PedestrianPathButton");
+        Click(100, 100); // on the zone's first marker
+        Click(300, 300);
+        Click(350, 300);
+        Click(300, 300); // snaps onto the path's second marker
+        Run("key backspace");
+        LineRenderer path = Find("PathPrefab(Clone)").GetComponent<LineRenderer>();
+        Assert.Equal(3, path.positionCount);
+        Assert.Equal(350, path.GetPosition(2).x, 0.01f);
+
+        Run("key escape", "frames 2");
+        Assert.Empty(Objects("PathPrefab(Clone)"));
+        Assert.Equal(4, Find("GreenArea").GetComponent<LineRenderer>().positionCount);
     }
 
     [Fact]
@@ -148,5 +194,18 @@ public class VoronoiToolTests : HostTest
         Click(300, 300);
         Assert.Equal(7, Objects("PointPrefab(Clone)").Length);
         Assert.Empty(Objects("Tree"));
+    }
+
+    [Fact]
+    public void EnterEndsAnAreaOrAPathAndTheNextOneIsANewObject()
+    {
+        TriangulationToolTests.EnterEndsAnAreaOrAPath();
+    }
+
+    [Fact]
+    public void EscapeAndBackspaceDropOnlyTheAreaOrPathBeingDrawn()
+    {
+        TriangulationToolTests.DropOnlyWhatIsBeingDrawn();
+        Assert.DoesNotContain("Exception", log.ToString());
     }
 }

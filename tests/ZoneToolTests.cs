@@ -64,46 +64,64 @@ public class ZoneToolTests : HostTest
     }
 
     [Fact]
-    public void BackspaceRemovesTheLastPointAndWithOneLeftDropsTheArea()
+    public void BackspaceRemovesTheLastPointAndWithOneLeftDropsOnlyTheAreaBeingDrawn()
     {
         OpenCity();
+        DrawZone("GreenAreaButton", (100, 100), (200, 100), (200, 200));
+        Run("click ResidentialAreaButton", "key backspace");
         Run("click ResidentialAreaButton");
         Click(400, 400);
         Click(500, 400);
         Click(500, 450);
-
-        Run("key backspace");
-        GameObject area = Find("ResidentialArea");
-        Assert.Equal(2, area.GetComponent<LineRenderer>().positionCount);
-        Assert.Equal(2, Count("PointPrefab(Clone)"));
+        Click(500, 400); // snaps onto the second marker
+        Click(450, 450);
 
         Run("key backspace", "key backspace");
+        GameObject area = Find("ResidentialArea");
+        LineRenderer line = area.GetComponent<LineRenderer>();
+        Assert.Equal(3, line.positionCount);
+        Assert.Equal(450, line.GetPosition(2).z, 0.01f);
+        Assert.Equal(3, area.transform.childCount);
+
+        Run("key backspace", "key backspace", "key backspace");
         Assert.True(area == null);
         Assert.False(Find("CursorMarker").activeSelf);
         Click(400, 400);
-        Assert.Equal(0, Count("PointPrefab(Clone)"));
+        Assert.Equal(4, Count("PointPrefab(Clone)"));
+        Assert.Single(Objects("GreenArea"));
     }
 
     [Fact]
-    public void EscapeCancelsAndTheNextStartRequestOnlyClearsTheCancel()
+    public void EscapeOrDeleteCancelsOnlyWhatIsBeingDrawnAndTheNextStartDrawsAgain()
     {
         OpenCity();
-        Run("click ResidentialAreaButton");
-        Click(400, 400);
-        Click(500, 400);
-
+        Run("click ResidentialAreaButton", "mouse 700 700", "frames 2", "key escape");
+        DrawZone("GreenAreaButton", (100, 100), (200, 100), (200, 200));
+        Run("click ResidentialAreaButton", "mouse 700 700", "frames 2", "key escape");
+        Run("click PedestrianPathButton");
+        Click(300, 300);
+        Click(350, 300);
         Run("key escape", "frames 2");
-        Assert.Empty(Objects("ResidentialArea"));
+        Assert.Empty(Objects("PathPrefab(Clone)"));
+        Assert.Equal(4, Find("GreenArea").GetComponent<LineRenderer>().positionCount);
         Assert.False(Find("CursorMarker").activeSelf);
 
         Run("click ResidentialAreaButton");
         Click(400, 400);
-        Assert.Equal(0, Count("PointPrefab(Clone)"));
+        Click(500, 400);
+        Run("key escape", "frames 2");
+        Assert.Empty(Objects("ResidentialArea"));
 
-        Run("click ResidentialAreaButton");
+        Run("click ServicesAreaButton");
         Click(400, 400);
         Run("frames 2");
-        Assert.Single(Find("ResidentialArea").GetComponentsInChildren<Transform>(), t => t.CompareTag("Point"));
+        Assert.Single(Find("ServicesArea").GetComponentsInChildren<Transform>(), t => t.CompareTag("Point"));
+
+        Run("key delete", "frames 2");
+        Assert.Empty(Objects("ServicesArea"));
+        Click(600, 600);
+        Assert.Equal(4, Count("PointPrefab(Clone)"));
+        Assert.DoesNotContain("Exception", log.ToString());
     }
 
     [Fact]
@@ -122,10 +140,10 @@ public class ZoneToolTests : HostTest
     }
 
     [Fact]
-    public void PedestrianPathPointsMakeAnOpenLineAndClosingItBuildsNoMesh()
+    public void PedestrianPathPointsMakeAnOpenLineAndClosingItEndsItWithoutAMesh()
     {
         OpenCity();
-        Run("click PedestrianPathButton");
+        Run("click Tree01Button", "frames 2", "click PedestrianPathButton");
         Click(300, 300);
         Click(350, 300);
         Click(350, 350);
@@ -144,6 +162,10 @@ public class ZoneToolTests : HostTest
         Assert.Equal(4, path.GetComponentsInChildren<Transform>().Count(t => t.CompareTag("Point")));
         Assert.Empty(Objects("Area"));
         Assert.Empty(Objects("ResidentialArea"));
+
+        Assert.False(Find("CursorMarker").activeSelf);
+        Click(200, 200);
+        Assert.Equal(4, line.positionCount);
     }
 
     [Fact]
