@@ -164,6 +164,9 @@ namespace VirtualGreenPlanner
 
             //release render target
             paintMap.Release();
+            terrainCamera.targetTexture = null;
+            Destroy(paintMap);
+            Destroy(tex);
 
             // Overwrites every layer across the whole terrain, so earlier painting is replaced.
             currentTerrain.terrainData.SetAlphamaps(0, 0, pixelAlphaMap);

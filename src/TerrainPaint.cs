@@ -158,14 +158,16 @@ namespace VirtualGreenPlanner
             targetTerrainData = GetCurrentTerrainData();
 
             terrainHeightMap = GetCurrentTerrainHeightMap();
-            terrainHeightMapWidth = GetCurrentTerrainWidth();
-            terrainHeightMapHeight = GetCurrentTerrainHeight();
+            // Paint edits the alphamap, whose resolution can differ from the heightmap's, so its
+            // brush is placed and clipped in alphamap texels.
+            terrainHeightMapWidth = effectType == EffectType.paint ? targetTerrainData.alphamapWidth : GetCurrentTerrainWidth();
+            terrainHeightMapHeight = effectType == EffectType.paint ? targetTerrainData.alphamapHeight : GetCurrentTerrainHeight();
         }
 
         /// <summary>
-        /// Returns the brush's lower-left corner in heightmap samples, centred on the hit. For
-        /// example, resolution 513, a terrain 1000 wide, a hit 500 in and size 50 give 256 - 25 =
-        /// 231. The corner can be negative.
+        /// Returns the brush's lower-left corner in heightmap samples (alphamap texels for paint),
+        /// centred on the hit. For example, resolution 513, a terrain 1000 wide, a hit 500 in and
+        /// size 50 give 256 - 25 = 231. The corner can be negative.
         /// </summary>
         private void GetTerrainCoordinates(RaycastHit hit, out int x, out int z)
         {
@@ -300,16 +302,17 @@ namespace VirtualGreenPlanner
                 for (int y = 0; y < size; y++)
                 {
                     Color col = texture2.GetPixel(x, y);
-                    heightMap[x, y] = (float) (col.grayscale) / 255.0f;
+                    heightMap[y, x] = (float) (col.grayscale) / 255.0f;
                 }
             }
 
+            Destroy(texture2);
             return heightMap;
         }
 
         /// <summary>
         /// Scales on the GPU by drawing src into a new render target and reading it back. That
-        /// target is left active afterwards.
+        /// target is destroyed afterwards and no render texture is left active.
         /// </summary>
         public static Texture2D ResizeBrush(Texture2D src, int width, int height, FilterMode mode = FilterMode.Trilinear)
         {
@@ -321,6 +324,8 @@ namespace VirtualGreenPlanner
             result.Reinitialize(width, height);
             // Reads from the target that _gpu_scale made active.
             result.ReadPixels(texR, 0, 0, true);
+            Destroy(RenderTexture.active);
+            RenderTexture.active = null;
             return result;
         }
 
@@ -521,13 +526,13 @@ namespace VirtualGreenPlanner
             {
                 //Get current splatmap
                 splat = targetTerrain.terrainData.GetAlphamaps(x - startXOoB, z - startZOoB,
-                    areaOfEffectSize + startXOoB,
-                    areaOfEffectSize + startZOoB);
+                    areaOfEffectSize + startXOoB - EndXOoB,
+                    areaOfEffectSize + startZOoB - EndZOoB);
 
                 //loop to apply brush
-                for (int i = 0; i < (areaOfEffectSize) + startZOoB; i++)
+                for (int i = 0; i < (areaOfEffectSize) + startZOoB - EndZOoB; i++)
                 {
-                    for (int j = 0; j < (areaOfEffectSize) + startXOoB; j++)
+                    for (int j = 0; j < (areaOfEffectSize) + startXOoB - EndXOoB; j++)
                     {
                         // One entry per layer, matching splat's third dimension. paint must be
                         // below this count.

@@ -144,6 +144,11 @@ public class TerrainTests : HostTest
         Assert.Equal(1, Enumerable.Range(0, Data.alphamapLayers).Sum(l => a[texel, texel, l]), 5);
         Assert.Equal(1, a[10, 10, 0]);
         Assert.Equal(0, Changed(before, Heights()));
+
+        // An alphamap finer than the heightmap is painted under the cursor too.
+        Data.alphamapResolution = 256;
+        Click(500, 500);
+        Assert.True(Alphamaps()[128, 128, 2] > 0.5f);
     }
 
     [Fact]
@@ -162,6 +167,8 @@ public class TerrainTests : HostTest
         Brush.SetPaint(3);
         Click(1, 1);
         Assert.True(Alphamaps()[0, 0, 3] > 0.5f);
+        Click(999, 999);
+        Assert.True(Alphamaps()[Data.alphamapWidth - 1, Data.alphamapWidth - 1, 3] > 0.5f);
         Assert.DoesNotContain("Exception", log.ToString());
     }
 
