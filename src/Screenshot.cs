@@ -56,6 +56,7 @@ namespace VirtualGreenPlanner
                 texture.ReadPixels(new Rect(0, 0, w, h), 0, 0);
 
                 byte[] dataToSave = texture.EncodeToJPG();
+                Destroy(texture);
 
                 File.WriteAllBytes("Screenshots/Screenshot" + i.ToString() + " " + DateTime.Now.ToString("HH.mm.ss ddMyyyy") + ".jpg", dataToSave);
                 i++;

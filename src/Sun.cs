@@ -212,7 +212,7 @@ namespace VirtualGreenPlanner
             // Right Ascension
             double rightAscension = Math.Atan2(Math.Cos(obliquity) * Math.Sin(elipticalLongitude), Math.Cos(elipticalLongitude));
 
-            double declination = Math.Asin(Math.Sin(rightAscension) * Math.Sin(obliquity));
+            double declination = Math.Asin(Math.Sin(elipticalLongitude) * Math.Sin(obliquity));
 
             // Horizontal Coordinates
             double hourAngle = CorrectAngle((siderealTimeUT * Deg2Rad)) - rightAscension;

@@ -13,6 +13,7 @@ public class StartScreenTests : HostTest
         Assert.False(SceneManager.GetSceneByName("Start").isLoaded);
         Assert.True(SceneManager.GetSceneByName("UI").isLoaded);
         Assert.Equal("Tallinn", SceneManager.GetActiveScene().name);
+        Assert.Equal("Tallinn", new UnityEngine.GameObject().scene.name);
         Assert.Single(Objects("Terrain"));
     }
 }

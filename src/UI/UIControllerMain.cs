@@ -56,6 +56,7 @@ namespace VirtualGreenPlanner.UI
             _applicationVersionLabel = _rootVisualElement.Q<Label>("ApplicationVersion");
             _applicationVersionLabel.text = "v. " + Application.version;
 
+            _tooltipList.Clear();
             _helpButton = _rootVisualElement.Q<Button>("HelpButton");
             _tooltipList.Add(_helpButton);
             _userAccountButton = _rootVisualElement.Q<Button>("UserAccountButton");

@@ -71,6 +71,7 @@ namespace VirtualGreenPlanner.UI
 
             _rootVisualElement = GetComponent<UIDocument>().rootVisualElement;
             _tooltip = _rootVisualElement.Q<Tooltip>("tooltip");
+            _tooltipList.Clear();
 
             _tutorialModeToggle = _rootVisualElement.Q<Toggle>("TutorialModeToggle");
             // PickingMode.Position makes the field's label a target for pointer events instead of

@@ -40,12 +40,13 @@ namespace VirtualGreenPlanner.UI
             SceneManager.LoadScene("UI", LoadSceneMode.Additive);
 
             yield return null;
-            SceneManager.UnloadSceneAsync("Start");
-
-            yield return null;
             // LoadScene finishes on a later frame, so the city scene can only be made active after
             // the yields above.
             SceneManager.SetActiveScene(SceneManager.GetSceneByName(city));
+
+            yield return null;
+            // Last, as unloading destroys this object and so stops this coroutine.
+            SceneManager.UnloadSceneAsync("Start");
         }
     }
 }

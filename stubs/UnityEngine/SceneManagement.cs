@@ -79,7 +79,7 @@ namespace UnityEngine.SceneManagement
         }
 
         /// <summary>
-        /// The scene's objects are destroyed at the end of the frame after this call.
+        /// The scene's objects are destroyed at the start of the next frame, before its scripts run.
         /// </summary>
         public static AsyncOperation UnloadSceneAsync(string sceneName)
         {
