@@ -779,7 +779,7 @@ namespace VirtualGreenPlanner
                         vertex.x = hull.Simplexs[i].Vertices[j].X;
                         vertex.y = hull.Simplexs[i].Vertices[j].Y;
                         vertex.z = hull.Simplexs[i].Vertices[j].Z;
-                        _vertices.Add((Vector3)vertex);
+                        _vertices.Add(vertex);
                     }
 
                     var normal = new Vector3();
@@ -802,9 +802,9 @@ namespace VirtualGreenPlanner
                         triangleEdgeIndices.Add(i * 3 + 2);
                     }
 
-                    _normals.Add((Vector3)normal);
-                    _normals.Add((Vector3)normal);
-                    _normals.Add((Vector3)normal);
+                    _normals.Add(normal);
+                    _normals.Add(normal);
+                    _normals.Add(normal);
                 }
 
                 // Vertices are set before triangles because Unity checks the indices against the

@@ -148,7 +148,7 @@ namespace VirtualGreenPlanner
                     float awidth = j * 1.0f / currentTerrain.terrainData.alphamapWidth;
                     float aheight = i * 1.0f / currentTerrain.terrainData.alphamapHeight;
 
-                    Color col = tex.GetPixel((int) ((float) tex.width * aheight), (int) (tex.height * awidth));
+                    Color col = tex.GetPixel((int) (tex.width * aheight), (int) (tex.height * awidth));
                     // Red byte / 24 selects the layer: 0–23 gives 0, 24–47 gives 1, and 100 gives
                     // 4.
                     int layerId = ((Color32) col).r / 24;

@@ -302,7 +302,7 @@ namespace VirtualGreenPlanner
                 for (int y = 0; y < size; y++)
                 {
                     Color col = texture2.GetPixel(x, y);
-                    heightMap[y, x] = (float) (col.grayscale) / 255.0f;
+                    heightMap[y, x] = col.grayscale / 255.0f;
                 }
             }
 
