@@ -828,8 +828,7 @@ namespace VirtualGreenPlanner
                 {
                     // Each vertex is lifted 1 unit above the terrain hit point so the area surface
                     // sits above the ground instead of on it.
-                    Vector3 temp2 = new Vector3(hit.point.x, hit.point.y + 1f, hit.point.z);
-                    convertedAreaMeshVertices[i] = temp2;
+                    convertedAreaMeshVertices[i] = new Vector3(hit.point.x, hit.point.y + 1f, hit.point.z);
 
                     // Mesh vertices are local to _area, which was spawned at the first clicked
                     // point, so the area position is subtracted. For example, an area at (10,5,20)

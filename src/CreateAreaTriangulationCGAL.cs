@@ -1062,8 +1062,7 @@ namespace VirtualGreenPlanner
                 {
                     // The vertex is lifted 1 unit so the mesh lies above the ground surface. A hit
                     // at height 4 gives 5.
-                    Vector3 pointAboveTerrain = new Vector3(localHit.point.x, localHit.point.y + 1f, localHit.point.z);
-                    localVerticesList[i] = pointAboveTerrain;
+                    localVerticesList[i] = new Vector3(localHit.point.x, localHit.point.y + 1f, localHit.point.z);
                 }
 
                 // Vertices go back into local space. The example above ends at (10, 2, 10).

@@ -487,7 +487,6 @@ namespace VirtualGreenPlanner
         {
             if (type == 0)
             {
-                Vector2 newVector = new Vector2(hitPoint.x, hitPoint.z);
                 _polygonPoints.Add(new Vertex3(hitPoint.x, hitPoint.y, hitPoint.z));
 
                 if (!_areaInitialized)
@@ -907,8 +906,7 @@ namespace VirtualGreenPlanner
                     // The vertex is lifted 1 unit above the terrain hit so the area surface does
                     // not coincide with the terrain. A vertex with no hit keeps its raised,
                     // swapped position.
-                    Vector3 newMeshVertex = new Vector3(hit.point.x, hit.point.y + 1, hit.point.z);
-                    newMeshVertices[i] = newMeshVertex;
+                    newMeshVertices[i] = new Vector3(hit.point.x, hit.point.y + 1, hit.point.z);
 
                     // Mesh vertices are local to _area, which sits at the first clicked point with
                     // identity rotation.
