@@ -811,20 +811,20 @@ namespace VirtualGreenPlanner
 
         private void ProjectToTerrain()
         {
-            Vector3[] _areaMeshVertices = _area.GetComponent<MeshFilter>().sharedMesh.vertices;
+            Vector3[] areaMeshVertices = _area.GetComponent<MeshFilter>().sharedMesh.vertices;
             List<Vector3> convertedAreaMeshVertices = new List<Vector3>();
 
-            for (int i = 0; i < _areaMeshVertices.Length; i++)
+            for (int i = 0; i < areaMeshVertices.Length; i++)
             {
                 // The triangulated mesh lies in the XY plane, because the 2D points were taken
                 // from world X and Z. This line swaps Y and Z back onto the ground plane and
                 // starts 100 units up. The 200-unit downward ray therefore finds terrain from 100
                 // above to 100 below the vertex's mesh height.
-                Vector3 temp = new Vector3(_areaMeshVertices[i].x, _areaMeshVertices[i].z + 100f, _areaMeshVertices[i].y);
+                Vector3 castPoint = new Vector3(areaMeshVertices[i].x, areaMeshVertices[i].z + 100f, areaMeshVertices[i].y);
 
-                convertedAreaMeshVertices.Add(temp);
+                convertedAreaMeshVertices.Add(castPoint);
 
-                if (Physics.Raycast(temp, -Vector3.up, out RaycastHit hit, 200f, _terrainLayermask))
+                if (Physics.Raycast(castPoint, -Vector3.up, out RaycastHit hit, 200f, _terrainLayermask))
                 {
                     // Each vertex is lifted 1 unit above the terrain hit point so the area surface
                     // sits above the ground instead of on it.

@@ -301,10 +301,10 @@ namespace VirtualGreenPlanner
 
             if (_areaMesh != null)
             {
-                MaterialPropertyBlock _block = new MaterialPropertyBlock();
+                MaterialPropertyBlock properties = new MaterialPropertyBlock();
                 // The last built area mesh is drawn every frame with the red material and an
                 // identity matrix.
-                Graphics.DrawMesh(_areaMesh, rotation, _redMarkerMaterial, 0, Camera.main, 0, _block, true, true);
+                Graphics.DrawMesh(_areaMesh, rotation, _redMarkerMaterial, 0, Camera.main, 0, properties, true, true);
             }
 
             if (!UIControllerUI.cursorOverUI && !UIControllerUI.largeMapMode && !_firstPersonMode)
@@ -1012,11 +1012,11 @@ namespace VirtualGreenPlanner
             }
 
             //translate polygon to underlying unity terrain
-            CGALDotNetGeometry.Numerics.Point2d _areaCenterPoint = new CGALDotNetGeometry.Numerics.Point2d(_area.transform.position.x, _area.transform.position.z);
+            CGALDotNetGeometry.Numerics.Point2d areaCenterPoint = new CGALDotNetGeometry.Numerics.Point2d(_area.transform.position.x, _area.transform.position.z);
             // The area root sits at the first clicked point, so the outline is shifted into its
             // local space. For example, with the root at x 100, z 50, the point (110, 60) becomes
             // (10, 10).
-            Polygon.Translate(-_areaCenterPoint);
+            Polygon.Translate(-areaCenterPoint);
 
             //create mesh
             _areaCGAL = Polygon.ToUnityMesh("polygon", _area.transform.position, _greenAreaMaterial);

@@ -764,8 +764,8 @@ namespace VirtualGreenPlanner
                 var hull = new ConvexHull3();
                 hull.Generate(vertices, false, false);
 
-                var _vertices = new List<Vector3>();
-                var _normals = new List<Vector3>();
+                var meshVertices = new List<Vector3>();
+                var meshNormals = new List<Vector3>();
                 var triangleEdgeIndices = new List<int>();
 
                 // Each hull triangle gets its own three vertices, so per-face normals stay flat.
@@ -778,7 +778,7 @@ namespace VirtualGreenPlanner
                         vertex.x = hull.Simplexs[i].Vertices[j].X;
                         vertex.y = hull.Simplexs[i].Vertices[j].Y;
                         vertex.z = hull.Simplexs[i].Vertices[j].Z;
-                        _vertices.Add(vertex);
+                        meshVertices.Add(vertex);
                     }
 
                     var normal = new Vector3();
@@ -801,15 +801,15 @@ namespace VirtualGreenPlanner
                         triangleEdgeIndices.Add(i * 3 + 2);
                     }
 
-                    _normals.Add(normal);
-                    _normals.Add(normal);
-                    _normals.Add(normal);
+                    meshNormals.Add(normal);
+                    meshNormals.Add(normal);
+                    meshNormals.Add(normal);
                 }
 
                 // Vertices are set before triangles because Unity checks the indices against the
                 // current vertex count.
-                _areaMesh.SetVertices(_vertices);
-                _areaMesh.SetNormals(_normals);
+                _areaMesh.SetVertices(meshVertices);
+                _areaMesh.SetNormals(meshNormals);
                 _areaMesh.SetTriangles(triangleEdgeIndices, 0);
                 _areaMesh.RecalculateBounds();
                 _area.GetComponent<MeshFilter>().sharedMesh = _areaMesh;
@@ -889,15 +889,15 @@ namespace VirtualGreenPlanner
 
         private void ProjectToTerrain()
         {
-            Vector3[] _meshVertices = _area.GetComponent<MeshFilter>().sharedMesh.vertices;
+            Vector3[] meshVertices = _area.GetComponent<MeshFilter>().sharedMesh.vertices;
             List<Vector3> newMeshVertices = new List<Vector3>();
 
-            for (int i = 0; i < _meshVertices.Length; i++)
+            for (int i = 0; i < meshVertices.Length; i++)
             {
                 // Triangulation output lies in x/y. Mesh y becomes world z, and the ray starts 100
                 // above mesh z. For example, (3, 7, 0) becomes (3, 100, 7), and the 200-unit ray
                 // reaches down to y = -100.
-                Vector3 currentVertex = new Vector3(_meshVertices[i].x, _meshVertices[i].z + 100, _meshVertices[i].y);
+                Vector3 currentVertex = new Vector3(meshVertices[i].x, meshVertices[i].z + 100, meshVertices[i].y);
                 newMeshVertices.Add(currentVertex);
 
                 RaycastHit hit;

@@ -205,14 +205,14 @@ namespace VirtualGreenPlanner
 
             double equationOfCenter = Deg2Rad * ((1.915 - 0.005 * julianDate) * Math.Sin(meanAnomaly) + 0.02 * Math.Sin(2 * meanAnomaly));
 
-            double elipticalLongitude = CorrectAngle(meanLongitude + equationOfCenter);
+            double eclipticLongitude = CorrectAngle(meanLongitude + equationOfCenter);
 
             double obliquity = (23.439 - 0.013 * julianDate) * Deg2Rad;
 
             // Right Ascension
-            double rightAscension = Math.Atan2(Math.Cos(obliquity) * Math.Sin(elipticalLongitude), Math.Cos(elipticalLongitude));
+            double rightAscension = Math.Atan2(Math.Cos(obliquity) * Math.Sin(eclipticLongitude), Math.Cos(eclipticLongitude));
 
-            double declination = Math.Asin(Math.Sin(elipticalLongitude) * Math.Sin(obliquity));
+            double declination = Math.Asin(Math.Sin(eclipticLongitude) * Math.Sin(obliquity));
 
             // Horizontal Coordinates
             double hourAngle = CorrectAngle((siderealTimeUT * Deg2Rad)) - rightAscension;

@@ -200,7 +200,7 @@ namespace VirtualGreenPlanner
         /// </summary>
         private float GetSurroundingHeights(float[,] height, int x, int z)
         {
-            float avgHeight;
+            float neighbourHeight;
             float totalHeight = height[x, z];
 
             int numberOfSurroundingPoints = 1;
@@ -211,23 +211,23 @@ namespace VirtualGreenPlanner
                 {
                     if (i == 0)
                     {
-                        avgHeight = height[x + 1, z];
+                        neighbourHeight = height[x + 1, z];
                     }
                     else if (i == 1)
                     {
-                        avgHeight = height[x - 1, z];
+                        neighbourHeight = height[x - 1, z];
                     }
                     else if (i == 2)
                     {
-                        avgHeight = height[x, z + 1];
+                        neighbourHeight = height[x, z + 1];
                     }
                     else
                     {
-                        avgHeight = height[x, z - 1];
+                        neighbourHeight = height[x, z - 1];
                     }
 
                     numberOfSurroundingPoints++;
-                    totalHeight = totalHeight + avgHeight;
+                    totalHeight = totalHeight + neighbourHeight;
                 }
                 
                 catch (Exception)
@@ -295,18 +295,18 @@ namespace VirtualGreenPlanner
             float[,] heightMap = new float[size, size];
 
             //Resize the brush
-            Texture2D texture2 = ResizeBrush(texture, size, size);  
+            Texture2D resizedTexture = ResizeBrush(texture, size, size);  
 
             for (int x = 0; x < size; x++)
             {
                 for (int y = 0; y < size; y++)
                 {
-                    Color col = texture2.GetPixel(x, y);
+                    Color col = resizedTexture.GetPixel(x, y);
                     heightMap[y, x] = col.grayscale / 255.0f;
                 }
             }
 
-            Destroy(texture2);
+            Destroy(resizedTexture);
             return heightMap;
         }
 
@@ -493,8 +493,8 @@ namespace VirtualGreenPlanner
             }
             else if (effectType == EffectType.smooth)
             {
-                // temp matches the patch size read above.
-                float[,] temp = new float[heights.GetLength(0), heights.GetLength(1)];
+                // averageHeights matches the patch size read above.
+                float[,] averageHeights = new float[heights.GetLength(0), heights.GetLength(1)];
 
                 //saving avg heights before changing them, while looping
                 for (int i = 0; i < (areaOfEffectSize) + startZOoB - EndZOoB; i++)
@@ -504,7 +504,7 @@ namespace VirtualGreenPlanner
                         // All averages are taken from unchanged heights before any write, so the
                         // result does not depend on loop order. Neighbours outside the patch are
                         // not included.
-                        temp[i, j] = GetSurroundingHeights(heights, i, j);
+                        averageHeights[i, j] = GetSurroundingHeights(heights, i, j);
                     }
                 }
 
@@ -513,7 +513,7 @@ namespace VirtualGreenPlanner
                 {
                     for (int j = 0; j < (areaOfEffectSize) + startXOoB - EndXOoB; j++)
                     {
-                        heights[i, j] = Mathf.MoveTowards(heights[i, j], temp[i, j], (brush[i - startZOoB, j - startXOoB] * strength));
+                        heights[i, j] = Mathf.MoveTowards(heights[i, j], averageHeights[i, j], (brush[i - startZOoB, j - startXOoB] * strength));
                     }
                 }
 
@@ -547,10 +547,10 @@ namespace VirtualGreenPlanner
 
                         // Renormalising makes the layer weights sum to 1. A peak cell at strength
                         // 1 adds about 7.8, so weights (1, 0) become about (0.11, 0.89).
-                        float totalArea = alphaValues.Sum();
+                        float totalWeight = alphaValues.Sum();
                         for (int k = 0; k < alphaValues.Length; k++)
                         {
-                            alphaValues[k] /= totalArea;
+                            alphaValues[k] /= totalWeight;
                             splat[i, j, k] = alphaValues[k];
                         }
                     }
