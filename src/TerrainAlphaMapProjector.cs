@@ -66,7 +66,7 @@ namespace VirtualGreenPlanner
                 terrainCamera.clearFlags = CameraClearFlags.Color;
                 // Where nothing on the rendered layers is visible, the black background gives red
                 // 0, which is layer 0.
-                terrainCamera.backgroundColor = new Color(0, 0, 0);
+                terrainCamera.backgroundColor = Color.black;
 
                 foreach (GameObject currentTerrain in paintableTerrains)
                 {
